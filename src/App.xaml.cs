@@ -72,6 +72,7 @@ namespace Soldenix.Tools.SelleTra
                 }
                 else
                 {
+                    CheckUpdater();
                     Application.Current.StartupUri = new Uri("UpdateCheckerWindow.xaml", UriKind.Relative);
                 }
             }
@@ -146,6 +147,7 @@ namespace Soldenix.Tools.SelleTra
             {
                 url = demosJsonLink;
             }
+            Variables.GlobalVariables.DemosJsonLink = url;
             ServicePointManager.ServerCertificateValidationCallback = (a, b, c, errors) =>
             {
                 return errors == SslPolicyErrors.None;

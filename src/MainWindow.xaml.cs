@@ -18,10 +18,8 @@ using System.Windows.Controls.Primitives;
 using Soldenix.Tools.SelleTra.UIContainers;
 using Soldenix.Tools.SelleTra.Containers;
 using Soldenix.Tools.SelleTra.Operations;
-using Soldenix.Tools.SelleTra.Exceptions;
 using System.Xml.Linq;
 using Soldenix.Tools.SelleTra.Properties;
-using Shell32;
 
 namespace Soldenix.Tools.SelleTra
 {
@@ -45,6 +43,7 @@ namespace Soldenix.Tools.SelleTra
          this.MaxHeight = SystemParameters.MaximizedPrimaryScreenHeight;
 
          var spinner = Properties.Resources.spinner;
+         progControl.Play(spinner);
          
          // Subscribe to download button click
          windowHeader.DownloadButtonClick += windowHeader_DownloadButtonClick;
@@ -332,9 +331,9 @@ namespace Soldenix.Tools.SelleTra
             System.IO.Directory.CreateDirectory(programFilesPath);
          }
          var file = System.IO.Path.Combine(programFilesPath, "SelleTra.exe");
-         // File.Copy without overwrite throws if the exe already exists, and the empty catch
-         // swallows it. An existing exe at the destination therefore stays as it is.
-         try { System.IO.File.Copy(System.Reflection.Assembly.GetExecutingAssembly().Location, file); } catch { };
+         // File.Copy overwrites an older exe at the destination, so the install always holds this
+         // build.
+         try { System.IO.File.Copy(System.Reflection.Assembly.GetExecutingAssembly().Location, file, true); } catch { };
 
          //Create config
          try { CreateConfig(file + ".config"); } catch { }

@@ -363,29 +363,30 @@ namespace Soldenix.Tools.SelleTra
             regPath += @"\Microsoft\Windows\CurrentVersion\Uninstall";
             // This opens HKLM for writing, which requires elevation. Without it the outer catch
             // skips the whole registry cleanup.
-            Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath, true);
-
+            // Both keys are disposed when done, so no registry handle is left open.
+            using (Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath, true))
             foreach (var subKeyName in regKey.GetSubKeyNames())
             {
                // Each subkey is handled on its own, so one unreadable entry does not stop the
                // loop.
                try
                {
-                  Microsoft.Win32.RegistryKey tempKey = regKey.OpenSubKey(subKeyName);
-
-                  var publisher = tempKey.GetValue("Publisher")?.ToString();
-                  if (publisher == null) continue;
-                  // Only entries from this one publisher string are considered for deletion.
-                  if (publisher != "GrapeCity, Inc.") continue;
-
-                  var displayName = tempKey.GetValue("DisplayName")?.ToString();
-                  if (displayName == null) continue;
-                  
-                  if (demoDisplayNames.Contains(displayName))
+                  using (Microsoft.Win32.RegistryKey tempKey = regKey.OpenSubKey(subKeyName))
                   {
-                     // Deleting from the parent key while looping is possible because
-                     // GetSubKeyNames returned the names as an array before the loop began.
-                     regKey.DeleteSubKeyTree(subKeyName);
+                     var publisher = tempKey.GetValue("Publisher")?.ToString();
+                     if (publisher == null) continue;
+                     // Only entries from this one publisher string are considered for deletion.
+                     if (publisher != "GrapeCity, Inc.") continue;
+
+                     var displayName = tempKey.GetValue("DisplayName")?.ToString();
+                     if (displayName == null) continue;
+
+                     if (demoDisplayNames.Contains(displayName))
+                     {
+                        // Deleting from the parent key while looping is possible because
+                        // GetSubKeyNames returned the names as an array before the loop began.
+                        regKey.DeleteSubKeyTree(subKeyName);
+                     }
                   }
                }
                catch { }
@@ -490,16 +491,19 @@ namespace Soldenix.Tools.SelleTra
         void _runnableDemoVersion_ProgressUpdated(object sender, ProgressEventArgs e)
         {
             var versionInfo = sender as DemoVersionInfo;
-            // Progress for versions that have no toast is ignored, for example after a cancel has
-            // removed the mapping.
-            if (versionInfo == null || !_downloadToastMapping.ContainsKey(versionInfo))
+            if (versionInfo == null)
                 return;
 
-            int toastId = _downloadToastMapping[versionInfo];
-            
-            // Update progress in download manager
+            // Update progress in download manager. The mapping is read on the UI thread, which is
+            // the one thread that changes it.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
+                // Progress for versions that have no toast is ignored, for example after a cancel
+                // has removed the mapping.
+                if (!_downloadToastMapping.ContainsKey(versionInfo))
+                    return;
+
+                int toastId = _downloadToastMapping[versionInfo];
                 downloadNotification.UpdateDownloadProgress(toastId, e.Progress);
             }));
         }
@@ -508,8 +512,12 @@ namespace Soldenix.Tools.SelleTra
         {
          DemoVersionInfo versionInfo = (e as Controls.DemoVersionArg).Info;
          _runnableDemoVersion = versionInfo;
-         // Handlers are attached on every click, so a version clicked more than once gets its
-         // events delivered once for each attachment.
+         // Handlers are detached before they are attached, so a version clicked more than once
+         // still gets each event delivered once.
+         _runnableDemoVersion.DemoLaunchErrored -= _runnableDemoVersion_DemoLaunchErrored;
+         _runnableDemoVersion.DemoLaunched -= _runnableDemoVersion_DemoLaunched;
+         _runnableDemoVersion.DownloadCompleted -= _runnableDemoVersion_DownloadCompleted;
+         _runnableDemoVersion.ProgressUpdated -= _runnableDemoVersion_ProgressUpdated;
          _runnableDemoVersion.DemoLaunchErrored += _runnableDemoVersion_DemoLaunchErrored;
          _runnableDemoVersion.DemoLaunched += _runnableDemoVersion_DemoLaunched;
          _runnableDemoVersion.DownloadCompleted += _runnableDemoVersion_DownloadCompleted;
@@ -538,10 +546,11 @@ namespace Soldenix.Tools.SelleTra
             // Keep track of the mapping between the demo version and the toast ID
             _downloadToastMapping[_runnableDemoVersion] = toastId;
 
-         // Start actual download
+         // Start actual download; the task uses this click's version, not the field a later
+         // click may overwrite.
          Task.Factory.StartNew(() =>
          {
-            _runnableDemoVersion.Download();
+            versionInfo.Download();
             });
         }
 
@@ -576,18 +585,18 @@ namespace Soldenix.Tools.SelleTra
             if (versionInfo == null)
                 return;
                 
-            // The toast mapping is kept after completion so the launch handler can still find the
-            // toast.
-            _currentlyDownloading.Remove(versionInfo);
-            
-            if (!_downloadToastMapping.ContainsKey(versionInfo))
-                return;
-                
-            int toastId = _downloadToastMapping[versionInfo];
-            
-            // Mark as complete when download process is done
+            // Mark as complete when download process is done. This event comes from the download
+            // task, so the collections are touched on the UI thread only.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
+                // The toast mapping is kept after completion so the launch handler can still find
+                // the toast.
+                _currentlyDownloading.Remove(versionInfo);
+
+                if (!_downloadToastMapping.ContainsKey(versionInfo))
+                    return;
+
+                int toastId = _downloadToastMapping[versionInfo];
                 try
                 {
                     downloadNotification.MarkDownloadComplete(toastId);
@@ -606,22 +615,21 @@ namespace Soldenix.Tools.SelleTra
             
             if (versionInfo != null)
             {
-                // Remove from tracking first
-                _currentlyDownloading.Remove(versionInfo);
-
-                if (_downloadToastMapping.ContainsKey(versionInfo))
+                // This event comes from the download task, so the tracking and the toast are
+                // cleaned up through the dispatcher, on the UI thread.
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    int toastId = _downloadToastMapping[versionInfo];
+                    // Remove from tracking first
+                    _currentlyDownloading.Remove(versionInfo);
 
-                    // Remove the toast through the dispatcher
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                    if (_downloadToastMapping.ContainsKey(versionInfo))
                     {
+                        int toastId = _downloadToastMapping[versionInfo];
                         downloadNotification.RemoveToast(toastId);
-                        // The mapping is removed on the UI thread, after the toast itself is
-                        // removed.
+                        // The mapping is removed after the toast itself is removed.
                         _downloadToastMapping.Remove(versionInfo);
-                    }));
-                }
+                    }
+                }));
             }
          
             // Update download button status based on current downloads

@@ -178,21 +178,23 @@ namespace Soldenix.Tools.SelleTra.UIContainers
 
         private void Toast_DownloadCompleted(object sender, DownloadEventArgs e)
         {
-            UpdateHeaderSpinnerVisibility();
+            // The header text is refreshed with the button, so it says completed once no card is
+            // running.
+            UpdateNotificationHeader();
         }
 
         /// <summary>
-        /// Queued rather than run at once, so callers on any thread can report completion.
-        /// Exceptions in the queued work are swallowed, so a card removed before it runs does not
-        /// bring down the dispatcher.
+        /// Queued rather than run at once, so callers on any thread can report completion; the
+        /// cards are looked up in the queued work, on the UI thread. Exceptions in the queued work
+        /// are swallowed, so a card removed before it runs does not bring down the dispatcher.
         /// </summary>
         public void MarkDownloadComplete(int downloadId)
         {
-            if (!_activeDownloads.ContainsKey(downloadId))
-                return;
-
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
+                if (!_activeDownloads.ContainsKey(downloadId))
+                    return;
+
                 try
                 {
                     _activeDownloads[downloadId].MarkAsCompleted();

@@ -285,6 +285,9 @@ namespace Soldenix.Tools.SelleTra.UIContainers
             }
 
             StatusText = $"Downloaded {baseText}";
+            // A card marked complete counts as completed even when no progress came, as for a
+            // version that was already installed.
+            Progress = 100;
 
             // Hide progress label and hide progress bar
             ProgressText.Visibility = Visibility.Collapsed;

@@ -104,13 +104,13 @@ namespace Soldenix.Tools.SelleTra
                 XElement demoSetts = new XElement("Soldenix.Tools.SelleTra.Properties.Settings");
                 foreach (SettingsProperty prop in Soldenix.Tools.SelleTra.Properties.Settings.Default.Properties)
                 {
-                    XElement settingShit = new XElement("setting",
+                    XElement settingElement = new XElement("setting",
                                             new XAttribute("name", prop.Name),
                                             new XAttribute("serializeAs", "String"));
                     XElement value = new XElement("value");
                     value.Value = prop.DefaultValue.ToString();
-                    settingShit.Add(value);
-                    demoSetts.Add(settingShit);
+                    settingElement.Add(value);
+                    demoSetts.Add(settingElement);
                 }
                 appSetts.Add(demoSetts);
                 app.Add(appSetts);
@@ -165,12 +165,12 @@ namespace Soldenix.Tools.SelleTra
                 Operations.RegistryOps.GetProxySettings(out Variables.GlobalVariables.ProxyUri, out Variables.GlobalVariables.DomainUser, out Variables.GlobalVariables.DomainUserPassword);
                 if (!string.IsNullOrEmpty(Variables.GlobalVariables.ProxyUri) && !string.IsNullOrEmpty(Variables.GlobalVariables.DomainUser) && !string.IsNullOrEmpty(Variables.GlobalVariables.DomainUserPassword))
                 {
-                    var proxyS = new WebProxy(Variables.GlobalVariables.ProxyUri, true)
+                    var webProxy = new WebProxy(Variables.GlobalVariables.ProxyUri, true)
                     {
                         Credentials = new NetworkCredential(Variables.GlobalVariables.DomainUser, Variables.GlobalVariables.DomainUserPassword)
                     };
 
-                    req.Proxy = proxyS;
+                    req.Proxy = webProxy;
                 }
             }
 

@@ -100,7 +100,7 @@ namespace Soldenix.Tools.SelleTra
             bool isErr = false;
             // Uri.TryCreate with UriKind.Absolute rejects relative input such as "proxy:8080"
             // without a scheme; the parsed Uri is discarded, only the check matters.
-            if (string.IsNullOrEmpty(prxyUrlBx.Text) || !Uri.TryCreate(prxyUrlBx.Text, UriKind.Absolute, out var dummy))
+            if (string.IsNullOrEmpty(prxyUrlBx.Text) || !Uri.TryCreate(prxyUrlBx.Text, UriKind.Absolute, out _))
             {
                 prxyUrlBx.Style = Application.Current.Resources["licenseTxtErrorStyle"] as Style;
                 errorUrl.Visibility = Visibility.Visible;

@@ -87,23 +87,23 @@ namespace Soldenix.Tools.SelleTra
                return;
             }
 
-            // Compare current executing assembly with the copy exists path Demo Explorer
-            string destinationFileMD5 = "";
+            // Compare the running executable with the installed copy
+            string destinationFileHash = "";
             // Both executables are read fully into memory and hashed with SHA-256. Differing
             // hashes mean the installed copy is not this build, so closing will offer to install
             // it.
             byte[] bytes = File.ReadAllBytes(currentFile);
-            string currentFileMD5 = "";
-            using (var md5 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
-               currentFileMD5 = BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", String.Empty);
+            string currentFileHash = "";
+            using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+               currentFileHash = BitConverter.ToString(sha256.ComputeHash(bytes)).Replace("-", String.Empty);
 
             bytes = File.ReadAllBytes(architectureDemoExplorerPath);
-            using (var md5 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
-               destinationFileMD5 = BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", String.Empty);
+            using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+               destinationFileHash = BitConverter.ToString(sha256.ComputeHash(bytes)).Replace("-", String.Empty);
 
             // The hashes are compared as uppercase hex strings with the dashes removed, for
             // example "A1B2..." for each side.
-            if (destinationFileMD5 != currentFileMD5)
+            if (destinationFileHash != currentFileHash)
             {
                _tocopy = true;
                return;
@@ -167,9 +167,9 @@ namespace Soldenix.Tools.SelleTra
             // DemoOrder 0 follow, sorted by name. For example, orders {2,0,1} with names {C,A,B}
             // give 1, 2, then A.
             var searchDemo = _serverDemoList.FirstOrDefault().Demos.Where(d=>d.DemoOrder!=0)?.ToList();
-            var sortedDemos = searchDemo?.ToList().OrderBy(o => o.DemoOrder).ToList();
+            var sortedDemos = searchDemo?.OrderBy(o => o.DemoOrder).ToList();
             var defaultDemos= _serverDemoList.FirstOrDefault().Demos.Where(d => d.DemoOrder == 0)?.ToList();
-            var defaultSortedDemos = defaultDemos?.ToList().OrderBy(o => o.Name).ToList();
+            var defaultSortedDemos = defaultDemos?.OrderBy(o => o.Name).ToList();
             sortedDemos.AddRange(defaultSortedDemos);
             _serverDemoList.FirstOrDefault().Demos = sortedDemos;
             _serverDemoList.FirstOrDefault().IsExpanded = true;

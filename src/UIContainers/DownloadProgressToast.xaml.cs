@@ -276,8 +276,7 @@ namespace Soldenix.Tools.SelleTra.UIContainers
             }
             else if (currentText.StartsWith("Downloaded "))
             {
-                baseText = currentText.Substring("Downloaded ".Length);   // remove "Downloaded " prefix
-                return;   // do nothing
+                return;   // already marked
             }
             else
             {

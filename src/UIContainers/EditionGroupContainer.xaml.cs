@@ -33,8 +33,8 @@ namespace Soldenix.Tools.SelleTra.UIContainers
             ServerDemo serverDemoCont = (ServerDemo)this.DataContext;
             // A DemoOrder of 0 marks a demo as unordered. For example, orders 3 and 1 plus
             // unordered "B" and "A" give 1, 3, A, B.
-            var demosWithOrder = serverDemoCont.Demos.Where(d => d.DemoOrder != 0)?.ToList().OrderBy(o => o.DemoOrder).ToList();
-            var demosWithoutOrder = serverDemoCont.Demos.Where(d => d.DemoOrder == 0)?.ToList().OrderBy(o => o.Name).ToList();
+            var demosWithOrder = serverDemoCont.Demos.Where(d => d.DemoOrder != 0).OrderBy(o => o.DemoOrder).ToList();
+            var demosWithoutOrder = serverDemoCont.Demos.Where(d => d.DemoOrder == 0).OrderBy(o => o.Name).ToList();
             demosWithOrder.AddRange(demosWithoutOrder);
             // The list is rebuilt on every click, whether the group is expanding or collapsing.
             // The property is reassigned rather than sorted in place.
